@@ -127,7 +127,7 @@ namespace CallNuber
             object[] objconent = new object[13];
             objconent[0] = ksName;
             // The time is written as "yyyy-MM-dd HH:mm:ss", e.g. 2024-01-05 08:30:00.
-            objconent[1] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            objconent[1] = currentTime.ToString("yyyy-MM-dd HH:mm:ss");
             objconent[2] = callnumContent;
             objconent[3] = examPaintName;
             // Slots 4 to 12 take exam names in list order. A list of 3 fills slots 4 to 6 and
@@ -162,9 +162,9 @@ namespace CallNuber
             // The frame is BEGIN|CALLNUMBER|length|xml|END. The length is the character count of
             // the XML as passed in, taken before the line breaks are stripped below.
             commandContent = @"BEGIN|CALLNUMBER|" + content.Length.ToString() + "|" + content + "|END";
-            // Removing the CRLF pairs makes the frame a single line, so the terminator added by
-            // AppendLine in SendCommand is its only line break.
-            commandContent = commandContent.Replace("\r\n", "");
+            // Removing the line breaks, CRLF or LF, makes the frame a single line, so the
+            // terminator added by AppendLine in SendCommand is its only line break.
+            commandContent = commandContent.Replace("\r\n", "").Replace("\n", "");
             return commandContent;
 
         }

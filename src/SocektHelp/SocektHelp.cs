@@ -15,7 +15,7 @@ namespace SocektHelp
 
         public ServerSocket()
         {
-
+            serverso = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
         }
 
@@ -48,15 +48,17 @@ namespace SocektHelp
             StringBuilder strBuilder = new StringBuilder();
             int bufferLength = 0;
             byte[] myBuffer = new byte[1024 * 100];
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] myChars = new char[Encoding.UTF8.GetMaxCharCount(1024)];
             do
             {
                 // Each call reads at most 1024 bytes, even though the buffer holds 100 KB. Looping
                 // stops once no more bytes are queued, so data that arrives after a short pause is
                 // not included.
                 bufferLength = clientSock.Receive(myBuffer, 0, 1024, SocketFlags.None);
-                // Each chunk is decoded on its own, so a multi-byte UTF-8 character split across
-                // two chunks would decode wrongly.
-                strBuilder.Append(Encoding.UTF8.GetString(myBuffer, 0, bufferLength));
+                // One decoder for the whole reply keeps a multi-byte UTF-8 character split across
+                // two chunks whole.
+                strBuilder.Append(myChars, 0, decoder.GetChars(myBuffer, 0, bufferLength, myChars, 0));
 
             } while (clientSock.Available > 0);
             return strBuilder.ToString();
