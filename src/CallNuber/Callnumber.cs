@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Security;
 using SocektHelp;
 
 
@@ -37,19 +38,21 @@ namespace CallNuber
             // "0".
             int timeout = 120; //同步等待Ping回复的120ms超时
             //创建一个Ping实例
-            Ping ping = new Ping();
-            //调用Send函数，开始同步Ping。
-            //传入IP地址，Ping等待超时和要发送的数据
-            PingReply reply = ping.Send(strIP, timeout, buffer);
-            //如果Ping的状态是成功，就返回"1"，否则返回"0"
-            if (reply.Status == IPStatus.Success)
+            using (Ping ping = new Ping())
             {
-                return "1";
+                //调用Send函数，开始同步Ping。
+                //传入IP地址，Ping等待超时和要发送的数据
+                PingReply reply = ping.Send(strIP, timeout, buffer);
+                //如果Ping的状态是成功，就返回"1"，否则返回"0"
+                if (reply.Status == IPStatus.Success)
+                {
+                    return "1";
 
-            }
-            else
-            {
-                return "0";
+                }
+                else
+                {
+                    return "0";
+                }
             }
         }
 
@@ -125,18 +128,18 @@ namespace CallNuber
 
 
             object[] objconent = new object[13];
-            objconent[0] = ksName;
+            objconent[0] = SecurityElement.Escape(ksName);
             // The time is written as "yyyy-MM-dd HH:mm:ss", e.g. 2024-01-05 08:30:00.
             objconent[1] = currentTime.ToString("yyyy-MM-dd HH:mm:ss");
-            objconent[2] = callnumContent;
-            objconent[3] = examPaintName;
+            objconent[2] = SecurityElement.Escape(callnumContent);
+            objconent[3] = SecurityElement.Escape(examPaintName);
             // Slots 4 to 12 take exam names in list order. A list of 3 fills slots 4 to 6 and
             // leaves 7 to 12 as empty elements. Names past the ninth are never written.
             for (int i = 4; i < 13; i++)
             {
                 if (i < paintNameList.Count + 4)
                 {
-                    objconent[i] = paintNameList[i - 4].ToString();
+                    objconent[i] = SecurityElement.Escape(paintNameList[i - 4].ToString());
                 }
                 else
                 {
@@ -146,7 +149,8 @@ namespace CallNuber
             }
 
             // The template has thirteen slots: slot 0 is the department, 1 the time text, 2 the
-            // call number, 3 the display name, and 4 to 12 up to nine exam names.
+            // call number, 3 the display name, and 4 to 12 up to nine exam names. The names are
+            // escaped so that &, <, > and quotes keep the XML well formed.
             return string.Format(xmltemp, objconent);
 
         }
@@ -171,16 +175,18 @@ namespace CallNuber
         //发送命令到指定的网卡地址
         public void SendCommand(string command)
         {
-            ClientSocket clientsocket = new ClientSocket();
-            // InitIp must have set the address first, because the port is fixed at 11245.
-            clientsocket.ClientSock.Connect(xiaomiIp, xiaomiPort);
-            StringBuilder str = new StringBuilder();
-            str.AppendLine(command);
-            clientsocket.SendString(str.ToString());
-            // The device reply is read before closing so that the send completes as a request and
-            // response exchange. The reply text itself is discarded.
-            clientsocket.ReiceivString();
-            clientsocket.CloseClient();
+            using (ClientSocket clientsocket = new ClientSocket())
+            {
+                // InitIp must have set the address first, because the port is fixed at 11245.
+                clientsocket.ClientSock.Connect(xiaomiIp, xiaomiPort);
+                StringBuilder str = new StringBuilder();
+                str.AppendLine(command);
+                clientsocket.SendString(str.ToString());
+                // The device reply is read before closing so that the send completes as a request and
+                // response exchange. The reply text itself is discarded.
+                clientsocket.ReiceivString();
+                clientsocket.CloseClient();
+            }
         }
     }
 }
