@@ -38,9 +38,9 @@ namespace SocektHelp
         {
             // Text is sent as UTF-8, so the byte count can exceed the character count for
             // non-ASCII names.
-            byte[] bbb = Encoding.UTF8.GetBytes(content);
+            byte[] bytes = Encoding.UTF8.GetBytes(content);
 
-            return clientSock.Send(bbb).ToString();
+            return clientSock.Send(bytes).ToString();
         }
 
         public string ReiceivString()
