@@ -94,15 +94,15 @@ namespace CallNuber
         public string StartCall(string callnumContent, string examPaintName, string ksName, string paintNameList)
         {
             DateTime currentTime = DateTime.Now;
-            List<string> pligphlist = new List<string>();
+            List<string> paintNames = new List<string>();
             // A '|' separated string becomes the exam name list. An empty string gives one empty
             // name, and adjacent bars give empty names too.
             string[] paintlist = paintNameList.Split('|');
             foreach (var pname in paintlist)
             {
-                pligphlist.Add(pname);
+                paintNames.Add(pname);
             }
-            return SendContentToXiaoMi(callnumContent, examPaintName, ksName, pligphlist, currentTime);
+            return SendContentToXiaoMi(callnumContent, examPaintName, ksName, paintNames, currentTime);
         }
 
         //将要发送的呼叫内容转化成要发送的xml格式字符串
